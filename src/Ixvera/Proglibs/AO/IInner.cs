@@ -1,0 +1,5 @@
+namespace Ixvera.Proglibs.AO {
+  public interface IInner<T> {
+    T Value { get; }
+  }
+}
