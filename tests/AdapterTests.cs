@@ -31,7 +31,9 @@ namespace Cosan.Tests {
     }
 
     private void WriteAdapters(params (Guid guid, int state, string status)[] adapters) {
-      File.WriteAllLines(mAdapters, adapters.Select(a => $"{a.guid}\t{a.state}\t{a.status}"));
+      // Replaced whole, so that a poll never reads a half-written file.
+      File.WriteAllLines(mAdapters + ".new", adapters.Select(a => $"{a.guid}\t{a.state}\t{a.status}"));
+      File.Move(mAdapters + ".new", mAdapters, true);
     }
 
     /// <summary>
