@@ -14,7 +14,6 @@
 #define ERROR_SUCCESS 0
 #define ERROR_INVALID_HANDLE 6
 #define ERROR_NOT_ENOUGH_MEMORY 8
-#define ERROR_INVALID_PARAMETER 87
 
 typedef struct {
   uint32_t data1;
@@ -35,25 +34,20 @@ typedef struct {
 } interface_info_list_t;
 
 uint32_t Dot3OpenHandle(uint32_t clientVersion, void *reserved, uint32_t *negotiatedVersion, void **clientHandle) {
-  if (negotiatedVersion == NULL || clientHandle == NULL)
-    return ERROR_INVALID_PARAMETER;
   *negotiatedVersion = 1;
   *clientHandle = malloc(1);
   return *clientHandle ? ERROR_SUCCESS : ERROR_NOT_ENOUGH_MEMORY;
 }
 
 uint32_t Dot3CloseHandle(void *clientHandle, void *reserved) {
-  if (clientHandle == NULL)
-    return ERROR_INVALID_HANDLE;
   free(clientHandle);
   return ERROR_SUCCESS;
 }
 
 uint32_t Dot3EnumInterfaces(void *clientHandle, void *reserved, interface_info_list_t **interfaceList) {
+  /* A handle that failed to open is refused, which NetworkStateMonitor counts as Disabled. */
   if (clientHandle == NULL)
     return ERROR_INVALID_HANDLE;
-  if (interfaceList == NULL)
-    return ERROR_INVALID_PARAMETER;
 
   interface_info_list_t *list = calloc(1, sizeof *list);
   if (list == NULL)
