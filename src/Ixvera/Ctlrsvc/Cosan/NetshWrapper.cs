@@ -9,9 +9,9 @@ namespace Ixvera.Ctlrsvc.Cosan {
     /// Helper function that runs netsh and returns the output in a string
     /// </summary>
     static string RunNetshAndCaptureOutput(string commandArguments) {
-      // The process is never disposed and never waited on; reading output to the end returns once
-      // netsh closes its stdout.
-      Process process = new Process {
+      // The process is never waited on; reading output to the end returns once netsh closes its
+      // stdout.
+      using Process process = new Process {
         StartInfo = new ProcessStartInfo {
           FileName = "netsh.exe",
           Arguments = commandArguments,
@@ -22,7 +22,8 @@ namespace Ixvera.Ctlrsvc.Cosan {
       };
       process.Start();
 
-      return process.StandardOutput.ReadToEnd();
+      using var output = process.StandardOutput;
+      return output.ReadToEnd();
     }
 
     public static NetworkState GetNetworkConnectionStatus(System.Guid networkGuid){

@@ -1,5 +1,6 @@
 using System;
 using System.Net.NetworkInformation;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Timers;
 using Ixvera.IFace.Cosani;
@@ -131,6 +132,7 @@ namespace Ixvera.Ctlrsvc.Cosan {
       return NetworkState.NotEnabled; // default
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private void UpdateStateAndNotify() {
       NetworkState calculatedState = CalculateState();
 
@@ -153,9 +155,7 @@ namespace Ixvera.Ctlrsvc.Cosan {
             break;
         }
 
-        // mCurrentState is read when the scheduled action runs, not when it is queued, so a later
-        // change can be delivered twice.
-        mActiveObject.Schedule(() => mObserver.Value.StateChanged(mCurrentState));
+        mActiveObject.Schedule(() => mObserver.Value.StateChanged(calculatedState));
       }
     }
   }
